@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Hosting;
 using Microsoft.Extensions.Logging;
-using Microsoft.AspNetCore;
 using Service.License;
 using Service.Ezdrp;
 using Microsoft.Extensions.Options;

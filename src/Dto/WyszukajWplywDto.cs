@@ -1,0 +1,7 @@
+namespace ezd.api.App.MODEL.Dto
+{
+    public class WyszukajWplywDto : ResultDto
+    {
+        public int IdDokumentu { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Service.License
+{
+    public class ItemDevice
+    {
+        public string Name { get; set; }
+    }
+}

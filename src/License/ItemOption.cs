@@ -1,0 +1,8 @@
+namespace Service.License
+{
+    public class ItemOption
+    {
+        public string Name { get; set; }
+        public string Value { get; set; }
+    }
+}

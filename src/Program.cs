@@ -1,0 +1,12 @@
+using Service.Ezdrp;
+using Service.Services;
+
+var builder = Host.CreateApplicationBuilder(args);
+
+builder.Services.Configure<ServiceOptions>(builder.Configuration.GetSection("Service"));
+builder.Services.AddHttpClient<ApiClient>(client => client.BaseAddress = new Uri(builder.Configuration["Service:ApiUrl"]));
+builder.Services.AddSingleton<ISendQueue, SendQueue>();
+builder.Services.AddHostedService<LicenseService>();
+builder.Services.AddHostedService<SendService>();
+
+builder.Build().Run();
