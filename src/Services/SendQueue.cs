@@ -155,6 +155,7 @@ namespace Service.Services
                         }
 
                         _logger.LogInformation("[{guid}] Uploading {barcode} to EZD PUW completed", job.Id, item.Barcode);
+                        File.Delete(item.FilePath);
                     }
                     catch (ApiException ex)
                     {
@@ -163,10 +164,6 @@ namespace Service.Services
                     catch (Exception ex)
                     {
                         _logger.LogError("[{guid}] Uploading {barcode} to EZD PUW failed: {message}", job.Id, item.Barcode, ex.Message);
-                    }
-                    finally
-                    {
-                        File.Delete(item.FilePath);
                     }
                 });
 

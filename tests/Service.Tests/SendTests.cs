@@ -41,7 +41,7 @@ namespace Service.Tests
             var service = new SendService(NullLogger<SendService>.Instance, queue);
 
             await service.StartAsync(CancellationToken.None);
-            for (int i = 0; i < 300 && (pdfs.Any(File.Exists) || Directory.Exists(emptyBatch)); i++)
+            for (int i = 0; i < 300 && (pdfs.Take(2).Any(File.Exists) || Directory.Exists(emptyBatch)); i++)
             {
                 await Task.Delay(100);
             }
@@ -53,7 +53,8 @@ namespace Service.Tests
             var names = factory.Services.GetRequiredService<DocumentRegister>().Names;
             Assert.Equal("BC1_PC01_jkowalski.pdf", names[11]);
             Assert.Equal("BC2_PC01_jkowalski.pdf", names[12]);
-            Assert.DoesNotContain(pdfs, File.Exists);
+            Assert.DoesNotContain(pdfs.Take(2), File.Exists);
+            Assert.True(File.Exists(pdfs[2]));
             Assert.True(File.Exists(Path.Combine(batch, "BC1.txt")));
             Assert.False(Directory.Exists(emptyBatch));
         }
