@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Service.Ezdrp;
 using Service.Models;
-using System.Collections.Concurrent;
 using System.Threading.Channels;
 
 namespace Service.Services
@@ -33,7 +32,7 @@ namespace Service.Services
 
         private async ValueTask Add(Func<CancellationToken, ValueTask> workItem)
         {
-            ArgumentNullException.ThrowIfNull(workItem, nameof(workItem));
+            ArgumentNullException.ThrowIfNull(workItem);
             await _queue.Writer.WriteAsync(workItem);
         }
 
@@ -56,9 +55,7 @@ namespace Service.Services
 
         public async ValueTask<Func<CancellationToken, ValueTask>> Get(CancellationToken cancellationToken)
         {
-            var workItem = await _queue.Reader.ReadAsync(cancellationToken);
-
-            return workItem;
+            return await _queue.Reader.ReadAsync(cancellationToken);
         }
 
         /// <summary>
@@ -178,8 +175,6 @@ namespace Service.Services
                 // Runs after every item so the job directory is removed once it holds no files.
                 job.CleanUploadDirectory();
             }
-
-            return;
         }
     }
 }
